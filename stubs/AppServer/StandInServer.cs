@@ -12,7 +12,7 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
-using System.Threading.Tasks;
+using System.Threading;
 using System.Xml;
 using KNmClideBD.ServiceReference;
 
@@ -45,16 +45,22 @@ namespace AppServer
         public void Start()
         {
             listener.Start();
-            Task.Run(async () =>
+            Run(() =>
             {
                 while (true)
                 {
                     TcpClient client;
-                    try { client = await listener.AcceptTcpClientAsync(); }
-                    catch (Exception) { return; } // stopped
-                    _ = Task.Run(() => Serve(client));
+                    try { client = listener.AcceptTcpClient(); }
+                    catch (SocketException) { return; } // stopped
+                    Run(() => Serve(client));
                 }
             });
+        }
+
+        // Each session blocks on its socket, so each gets a thread of its own.
+        static void Run(ThreadStart work)
+        {
+            new Thread(work) { IsBackground = true }.Start();
         }
 
         public void Dispose()
