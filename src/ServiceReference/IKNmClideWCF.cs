@@ -35,6 +35,7 @@ namespace KNmClideBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmClideWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmClideWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmClideWCF/AS_GetParams", ReplyAction="http://kactus/IKNmClideWCF/AS_GetParamsResponse")]
