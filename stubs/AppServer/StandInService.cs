@@ -24,9 +24,13 @@ namespace AppServer
             return name;
         }
 
-        static bool FirstEmpty(object[] data)
+        // 1 and the error when the first item is missing; else 0 and the data back.
+        static int Echo(object[] pDataIN, string missing, out object[] pDataOUT, out string pStError)
         {
-            return data == null || data.Length == 0 || string.IsNullOrEmpty(Convert.ToString(data[0]));
+            bool empty = pDataIN == null || pDataIN.Length == 0 || string.IsNullOrEmpty(Convert.ToString(pDataIN[0]));
+            pDataOUT = empty ? new object[0] : pDataIN;
+            pStError = empty ? missing : "";
+            return empty ? 1 : 0;
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
@@ -71,15 +75,7 @@ namespace AppServer
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            if (FirstEmpty(pDataIN))
-            {
-                pDataOUT = new object[0];
-                pStError = "Falta el usuario";
-                return 1;
-            }
-            pDataOUT = pDataIN;
-            pStError = "";
-            return 0;
+            return Echo(pDataIN, "Falta el usuario", out pDataOUT, out pStError);
         }
 
         public int Generic(object[] pDataIN, out object[] pDataOUT)
@@ -117,15 +113,7 @@ namespace AppServer
 
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            if (FirstEmpty(pDataIN))
-            {
-                pDataOUT = new object[0];
-                pStError = "Falta el texto SQL";
-                return 1;
-            }
-            pDataOUT = pDataIN;
-            pStError = "";
-            return 0;
+            return Echo(pDataIN, "Falta el texto SQL", out pDataOUT, out pStError);
         }
     }
 }
