@@ -51,7 +51,7 @@ namespace AppServer
                 {
                     TcpClient client;
                     try { client = listener.AcceptTcpClient(); }
-                    catch (SocketException) { return; } // stopped
+                    catch (Exception) { return; } // stopped
                     Run(() => Serve(client));
                 }
             });
