@@ -121,14 +121,15 @@ namespace AppServer
         {
             MethodInfo method = Operations[request.Headers.Action];
             ParameterInfo[] parameters = method.GetParameters();
+            ParameterInfo[] inputs = parameters.Where(p => !p.IsOut).ToArray();
             object[] args = new object[parameters.Length];
             XmlDictionaryReader body = request.GetReaderAtBodyContents();
             body.ReadStartElement(method.Name, Ns);
-            foreach (ParameterInfo p in parameters.Where(p => !p.IsOut))
+            foreach (ParameterInfo p in inputs)
             {
                 args[p.Position] = Serializer(p.ParameterType, p.Name).ReadObject(body);
             }
-            log.WriteLine(method.Name + "(" + string.Join(", ", parameters.Where(p => !p.IsOut).Select(p => p.Name + "=" + Format(args[p.Position]))) + ")");
+            log.WriteLine(method.Name + "(" + string.Join(", ", inputs.Select(p => p.Name + "=" + Format(args[p.Position]))) + ")");
 
             Message reply;
             try
