@@ -16,8 +16,8 @@ namespace KNmClideBD
 
         
         /// <summary>
-        /// The payload must be an object[] at run time. Connection failures give 0 plus error text
-        /// instead of a COM error.
+        /// The payload must be an object[] at run time. Connection failures give 1 plus error text
+        /// instead of a COM error, as a refused login does.
         /// </summary>
         int ProgramLogin(object p_data_in, out  object p_data_out, out string p_txtError);
 

@@ -11,7 +11,7 @@ namespace KNmClideBD.Tests
     public class RuleTests
     {
         [Fact]
-        public void ProgramLogin_ServerUnreachable_GivesZeroAndTheErrorText()
+        public void ProgramLogin_ServerUnreachable_GivesOneAndTheErrorText()
         {
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
@@ -20,7 +20,7 @@ namespace KNmClideBD.Tests
             KNmClide clide = new KNmClide();
             clide.Set_Appserver("127.0.0.1", port.ToString());
 
-            Assert.Equal(0, clide.ProgramLogin(new object[] { "ana" }, out object data, out string error));
+            Assert.Equal(1, clide.ProgramLogin(new object[] { "ana" }, out object data, out string error));
             Assert.Equal(0, data);
             Assert.False(string.IsNullOrEmpty(error));
         }
@@ -86,6 +86,10 @@ namespace KNmClideBD.Tests
 
             Thread.Sleep(2500);
             Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(() => host.Clide.BuscarFechaServidor()).Message);
+
+            // The login of the reconnect fails too: the call stops there with a COM error.
+            host.Dispose();
+            Assert.Throws<COMException>(() => host.Clide.EjecutarSQL(new object[] { "SELECT 1" }, out _, out _));
         }
     }
 }
