@@ -69,7 +69,8 @@ namespace KNmClideBD
         ref object OwnerData)
         {
             // Fault, broken channel and timeout are each handled on their own. Server faults pass
-            // their message through, while the two connection errors reconnect and retry once.
+            // their message through, while the two connection errors reconnect. Only a broken
+            // channel retries once: after a timeout the server may already have applied the delta.
             object retorno;
          try{ 
                retorno =   this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -88,12 +89,10 @@ namespace KNmClideBD
                 if (retorno == null) { return DBNull.Value; }
                 return retorno;
          }
-         catch(TimeoutException){//El timeout se disparo.
+         catch(TimeoutException ex){//El timeout se disparo.
              //tenemos que generar un nuevo canal de comunicacion.
              InicializaServer(); 
-             retorno =  this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-             if (retorno == null) { return DBNull.Value; }
-             return retorno;
+             throw new COMException(ex.GetType().FullName + Message);
          }catch(System.Exception ex){
                throw new COMException(ex.GetType().FullName + ex.Message);
          }
@@ -549,9 +548,10 @@ namespace KNmClideBD
 
 
         /// <summary>
-        /// Only this method among the IKNmClide calls reconnects and retries after a broken channel
-        /// or timeout. pDataIN is cast again for the retry, so the same payload is sent a second
-        /// time.
+        /// Only this method among the IKNmClide calls reconnects after a broken channel or timeout,
+        /// and retries after a broken channel. pDataIN is cast again for the retry, so the same
+        /// payload is sent a second time. A timeout is not retried, as the server may still
+        /// complete the statement.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -586,18 +586,11 @@ namespace KNmClideBD
 
                 return linRetornoM;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
                 InicializaServer();
 
-                object[] enviarM;
-                object[] recibirM;
-                enviarM = (object[])pDataIN;
-                int linRetornoM;
-                linRetornoM = com.EjecutarSQL(enviarM, out recibirM, out pStError);
-                pDataOUT = recibirM;
-
-                return linRetornoM;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (System.Exception ex)
             {

@@ -91,5 +91,23 @@ namespace KNmClideBD.Tests
             host.Dispose();
             Assert.Throws<COMException>(() => host.Clide.EjecutarSQL(new object[] { "SELECT 1" }, out _, out _));
         }
+
+        [Fact]
+        public void ATimeout_IsACOMErrorOrAFailedLogin_AndIsNotSentAgain()
+        {
+            using Host host = new Host();
+            host.Clide.ProgramLogin(new object[] { "ana" }, out _, out _);
+
+            host.Stall("EjecutarSQL");
+            Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(() => host.Clide.EjecutarSQL(new object[] { "UPDATE T SET A = 1" }, out _, out _)).Message);
+            host.Stall("AS_ApplyUpdates");
+            object owner = null;
+            Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(() => host.Clide.AS_ApplyUpdates("dspA", new object[] { "delta" }, 0, out _, ref owner)).Message);
+            Assert.Equal(new[] { "ProgramLogin", "EjecutarSQL", "ProgramLogin", "AS_ApplyUpdates", "ProgramLogin" }, host.Calls.Select(c => c.Split('(')[0]));
+
+            host.Stall("ProgramLogin");
+            Assert.Equal(1, host.Clide.ProgramLogin(new object[] { "ana" }, out _, out string error));
+            Assert.False(string.IsNullOrEmpty(error));
+        }
     }
 }
