@@ -51,8 +51,10 @@ namespace KNmClideBD
             g_valueA = valueA;
             g_valueB = valueB;
 
-            // Each call replaces the channel, and the previous one is not closed or aborted here.
+            // Each call replaces the channel, and the previous one is aborted, as it is usually
+            // broken or faulted when InicializaServer gets here.
             // The endpoint values are kept so InicializaServer can rebuild the channel later.
+            if (com != null) { ((System.ServiceModel.IClientChannel)com).Abort(); }
             com = new ServiceWrapper<IKNmClideWCF>(valueA, valueB).Channel;
         }
 
