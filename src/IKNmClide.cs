@@ -12,7 +12,7 @@ namespace KNmClideBD
         /// Must be called before any other member, because every call goes through the channel this
         /// creates.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
 
         
         /// <summary>

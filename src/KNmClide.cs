@@ -20,8 +20,8 @@ namespace KNmClideBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
  
 
         public KNmClide()
@@ -36,7 +36,7 @@ namespace KNmClideBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // Login
             int linRetorno = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
             if (linRetorno == 1)
@@ -46,16 +46,16 @@ namespace KNmClideBD
 
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
             // Each call replaces the channel, and the previous one is aborted, as it is usually
             // broken or faulted when InicializaServer gets here.
             // The endpoint values are kept so InicializaServer can rebuild the channel later.
             if (com != null) { ((System.ServiceModel.IClientChannel)com).Abort(); }
-            com = new ServiceWrapper<IKNmClideWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmClideWCF>(host, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
