@@ -122,20 +122,20 @@ namespace KNmClideBD
                 Params = "";
             }
 
-            object[] picar;
+            object[] parametros;
             // A non-array Params, including the empty string set above, is wrapped as the single
             // element of a one-item array, because the contract takes object[].
             if ((Params is object[]) && !(Params is System.DBNull)) {
-                    picar = (object[])Params ;
+                    parametros = (object[])Params ;
             } else
             {
-                     picar = new object [1];  picar[0] =  Params  ;
+                     parametros = new object [1];  parametros[0] =  Params  ;
             }
             
 
             try
             {
-                object resultado = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref picar, ref OwnerData);
+                object resultado = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
                 Params = "";
                 return resultado;
             }
@@ -147,7 +147,7 @@ namespace KNmClideBD
             {
                 InicializaServer();
 
-                object resultado = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref picar, ref OwnerData);
+                object resultado = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
                 Params = "";
                 return resultado;
             }
@@ -155,7 +155,7 @@ namespace KNmClideBD
             {
                 InicializaServer();
 
-                object resultado = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref picar, ref OwnerData);
+                object resultado = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
                 Params = "";
                 return resultado;
             }
