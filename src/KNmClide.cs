@@ -329,7 +329,7 @@ namespace KNmClideBD
             try
             {
                 g_data_in = p_data_in;
-                object[] enviar = (object[])(object )p_data_in;
+                object[] enviar = (object[])p_data_in;
                 object[] recibir;
 
                 int linRetorno;
